@@ -1,0 +1,19 @@
+/*
+ * Code-behind for the automatic reversal panel; the constructor only loads its XAML, an empty
+ * DockPanel.
+ */
+using System.Windows.Controls;
+
+namespace MelmeNo.TrainingRoom.Views
+{
+    /// <summary>
+    /// Interaction logic for AutoReversalView.xaml
+    /// </summary>
+    public partial class AutoReversalView : DockPanel
+    {
+        public AutoReversalView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -43,5 +43,22 @@ namespace MelmeNo.Common.Utilities
             rect = new System.Windows.Rect(native.Left, native.Top, native.Right - native.Left, native.Bottom - native.Top);
             return true;
         }
+
+        /// <summary>
+        /// Window style index and the child style that GameViewModel gives the game window when it
+        /// docks it into its host.
+        /// </summary>
+        public const int GWL_STYLE = -16;
+        public const int WS_CHILD = 0x40000000;
+        public const int WS_VISIBLE = 0x10000000;
+
+        [DllImport("user32.dll")]
+        public static extern IntPtr SetParent(IntPtr hWndChild, IntPtr hWndNewParent);
+
+        [DllImport("user32.dll")]
+        public static extern int SetWindowLong(IntPtr hWnd, int index, int newLong);
+
+        [DllImport("user32.dll")]
+        public static extern bool MoveWindow(IntPtr hWnd, int x, int y, int width, int height, bool repaint);
     }
 }

@@ -1,6 +1,6 @@
 /*
- * Code-behind for the automatic reversal panel; the constructor only loads its XAML, an empty
- * DockPanel.
+ * Code-behind for the automatic reversal panel; the constructor only loads its XAML, a
+ * DockPanel of the reversal settings, the toggle and the timeline.
  */
 using System.Windows.Controls;
 

@@ -1,5 +1,5 @@
 /*
- * Code-behind for the director panel, a UserControl whose constructor only loads its empty XAML.
+ * Code-behind for the director panel, a UserControl whose constructor only loads its XAML.
  */
 using System.Windows.Controls;
 

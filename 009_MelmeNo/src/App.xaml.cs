@@ -1,0 +1,13 @@
+/*
+ * The WPF application; everything it shows is started by the Bootstrapper resource in App.xaml.
+ */
+namespace MelmeNo
+{
+    public partial class App
+    {
+        public App()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,20 @@
+/*
+ * The main window: the training room and the stacks as tabs.
+ */
+using Caliburn.Micro;
+using MelmeNo.Stacks.ViewModels;
+using MelmeNo.TrainingRoom.ViewModels;
+
+namespace MelmeNo.ViewModels
+{
+    public class ShellViewModel : Conductor<IScreen>.Collection.OneActive
+    {
+        public ShellViewModel(IWindowManager windowManager, IEventAggregator events)
+        {
+            DisplayName = "MelmeNo";
+            Items.Add(new TrainingRoomViewModel(windowManager, events));
+            Items.Add(new StacksViewModel(windowManager, events));
+            ActivateItem(Items[0]);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace MelmeNo.Views
+{
+    public partial class ShellView
+    {
+        public ShellView()
+        {
+            InitializeComponent();
+        }
+    }
+}

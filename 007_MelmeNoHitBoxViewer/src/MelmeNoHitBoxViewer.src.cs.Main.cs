@@ -151,10 +151,10 @@ namespace MelmeNo.HitBoxViewer
 			_font.DrawString(_sprite, $"CurrentUser: {steamId}", width / 20 * 9, 50, TextColor);
 			_font.DrawString(_sprite, $"LobbyOwner: {hostId}", width / 20 * 9, 70, TextColor);
 			_font.DrawString(_sprite, $"Players in lobby: {playersInLobby}", width / 20 * 9, 90, TextColor);
-			if (gameModeEnum == SF4Memory.GameModeEnum.Ranked || gameModeEnum == SF4Memory.GameModeEnum.Player)
+			if (gameModeEnum == SF4Memory.GameModeEnum.Ranked || gameModeEnum == SF4Memory.GameModeEnum.Endless)
 			{
 				var playersInLobbySteamIds = _sf4Memory.GetLobbySteam64IDs();
-				// Lobby IDs are listed only in Ranked or Player mode and only when the call
+				// Lobby IDs are listed only in Ranked or Endless mode and only when the call
 				// returns an array, one line every 20 pixels from y = 110.
 				if (playersInLobbySteamIds != null)
 					for (var i = 0; i < playersInLobbySteamIds.Length; i++)
@@ -340,7 +340,7 @@ namespace MelmeNo.HitBoxViewer
 			// needs at least ten entries. Index 7 sets _active, which the Run loop also rewrites
 			// from the interface.
 			bool[] features = null;
-			_sharedInterface.GetEnabledFeatures(ref features);
+			_sharedInterface.GetEnabledFeatures(out features);
 			_hurtBoxes = features[0];
 			_strikeBoxes = features[1];
 			_projectileBoxes = features[2];

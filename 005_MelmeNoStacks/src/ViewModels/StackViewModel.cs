@@ -61,6 +61,8 @@ namespace MelmeNo.Stacks.ViewModels
                         if (stackDescElement != null) { Description = stackDescElement.Value; }
                         Domain = stackConfigElement.Attribute("domain").Value;
                         StackDir = stackConfigElement.Attribute("stackdir").Value;
+                        // The properties above raise nothing of their own, so the views are told here.
+                        Refresh();
 
                         var subStacks = stackConfigElement.Elements("substack");
                         foreach (var subStack in subStacks)

@@ -12,8 +12,8 @@ namespace MelmeNo.ViewModels
         public ShellViewModel(IWindowManager windowManager, IEventAggregator events)
         {
             DisplayName = "MelmeNo";
-            Items.Add(new TrainingRoomViewModel(windowManager, events));
-            Items.Add(new StacksViewModel(windowManager, events));
+            Items.Add(new TrainingRoomViewModel(windowManager, events) { DisplayName = "Training Room" });
+            Items.Add(new StacksViewModel(windowManager, events) { DisplayName = "Stacks" });
             ActivateItem(Items[0]);
         }
     }

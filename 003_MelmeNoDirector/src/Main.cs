@@ -420,12 +420,12 @@ namespace MelmeNo.Director
 						}
 					}
 					break;
-				case DirectorInterface.CameraTypeEnum.Track:
+				case DirectorInterface.CameraTypeEnum.Follow:
 					{
 						SetFollowCam(mouseState.X, mouseState.Y);
 					}
 					break;
-				case DirectorInterface.CameraTypeEnum.Stable:
+				case DirectorInterface.CameraTypeEnum.Static:
 					{
 						// Set the matrix of cam here
 						SetStaticCam();
@@ -965,7 +965,7 @@ namespace MelmeNo.Director
 			_director = _directorInterface.Active;
 
 			// Disable P-camera MUST be BEFORE the device check so that the pointer is valid
-			bool noPcam = _director && _directorInterface.CameraType != DirectorInterface.CameraTypeEnum.Normal;
+			bool noPcam = _director && _directorInterface.CameraType != DirectorInterface.CameraTypeEnum.Default;
 			if (_noPcam != noPcam)
 			{
 				_noPcam = noPcam;
@@ -1028,7 +1028,7 @@ namespace MelmeNo.Director
 			_director = _directorInterface.Active;
 
 			// Disable P-camera MUST be BEFORE the device check so that the pointer is valid
-			bool noPcam = _director && _directorInterface.CameraType != DirectorInterface.CameraTypeEnum.Normal;
+			bool noPcam = _director && _directorInterface.CameraType != DirectorInterface.CameraTypeEnum.Default;
 			if (_noPcam != noPcam)
 			{
 				_noPcam = noPcam;

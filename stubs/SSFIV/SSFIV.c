@@ -13,6 +13,8 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <sys/mman.h>
+#include <sys/personality.h>
+#include <unistd.h>
 #include <time.h>
 #include <X11/Xlib.h>
 
@@ -89,8 +91,17 @@ static void *tick(void *unused)
     return NULL;
 }
 
-int main(void)
+int main(int argc, char **argv)
 {
+    /* A randomised heap may start inside the game memory: run once more without randomisation,
+     * through the program's own path so the process keeps its name. */
+    char self[4096];
+    ssize_t length = readlink("/proc/self/exe", self, sizeof self - 1);
+    if (length > 0 && !(personality(0xffffffff) & ADDR_NO_RANDOMIZE)
+        && personality(personality(0xffffffff) | ADDR_NO_RANDOMIZE) != -1) {
+        self[length] = 0;
+        execv(self, argv);
+    }
     if (mmap((void *)(uintptr_t)MEMORY, END - MEMORY, PROT_READ | PROT_WRITE, MAP_PRIVATE | MAP_ANONYMOUS | MAP_FIXED_NOREPLACE, -1, 0)
         != (void *)(uintptr_t)MEMORY) {
         fprintf(stderr, "SSFIV: cannot map the game memory at 0x%x: %d\n", MEMORY, errno);

@@ -96,7 +96,7 @@ int GetWindowRect(void *hWnd, RECT *rect)
     XWindowAttributes attributes;
     Window child;
     int x, y;
-    if (!open_display() || !XGetWindowAttributes(display, (Window)(uintptr_t)hWnd, &attributes) || failed)
+    if (!hWnd || !open_display() || !XGetWindowAttributes(display, (Window)(uintptr_t)hWnd, &attributes) || failed)
         return 0;
     XTranslateCoordinates(display, (Window)(uintptr_t)hWnd, attributes.root, 0, 0, &x, &y, &child);
     rect->left = x;

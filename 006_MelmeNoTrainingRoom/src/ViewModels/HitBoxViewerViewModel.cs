@@ -5,8 +5,6 @@
  * running SSFIV; clearing Active ends it.
  */
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Runtime.Remoting;
 using System.Windows;
 using Caliburn.Micro;
@@ -136,8 +134,7 @@ namespace MelmeNo.TrainingRoom.ViewModels
         /// </summary>
         public void Inject()
         {
-            var library = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MelmeNo.HitBoxViewer.dll");
-            RemoteHooking.Inject(Process.GetProcessesByName("SSFIV")[0].Id, library, library, _channelName);
+            InjectLibrary("MelmeNo.HitBoxViewer.dll", _channelName);
             Active = true;
         }
 

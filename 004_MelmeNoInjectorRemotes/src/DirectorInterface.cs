@@ -88,6 +88,15 @@ namespace MelmeNo.Injector.Remotes
             WriteLine("Keyboard hook activated");
         }
 
+        /// <summary>
+        /// A null lease never expires, so the remote proxy stays valid for as long as the hosting
+        /// domain lives.
+        /// </summary>
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+
         private string GetActiveWindowTitle()
         {
             const int nChars = 256;

@@ -6,7 +6,9 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.Remoting;
 using System.Threading;
+using EasyHook;
 using MelmeNo.Injector.Remotes;
 using MelmeNo.Remote;
 using Xunit;
@@ -168,6 +170,18 @@ namespace MelmeNo.Tests
             Xdotool("keydown u");
             Thread.Sleep(300);
             Assert.False(_director.ZIn);
+        }
+
+        [Fact]
+        public void TheServedInterfaceHasNoLeaseToLoseItsSettingsTo()
+        {
+            string channel = null;
+            RemoteHooking.IpcCreateServer<DirectorInterface>(ref channel, WellKnownObjectMode.Singleton);
+            var served = RemoteHooking.IpcConnectClient<DirectorInterface>(channel);
+            served.CameraType = DirectorInterface.CameraTypeEnum.Static;
+            var lease = served.GetLifetimeService();
+            served.Deactivate();
+            Assert.Null(lease);
         }
 
         [Fact]

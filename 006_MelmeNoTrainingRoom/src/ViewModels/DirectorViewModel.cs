@@ -1,8 +1,9 @@
 /*
  * The director plugin. It serves a DirectorInterface over IPC for the injected
  * MelmeNo.Director.dll and holds a client proxy of that same object, so every setting below reads
- * and writes the interface's field that the library polls. Inject puts the library into the
- * running SSFIV; clearing Active ends it.
+ * and writes the interface's field that the library polls; the camera's eight values write the
+ * whole CameraInformationModel. Inject puts the library into the running SSFIV; clearing Active
+ * ends it.
  */
 using System;
 using System.Runtime.Remoting;
@@ -18,6 +19,12 @@ namespace MelmeNo.TrainingRoom.ViewModels
     {
         private readonly string _channelName;
         private readonly DirectorInterface _directorInterface;
+
+        /// <summary>
+        /// The camera of the static and follow modes. It crosses the channel as a copy, so each
+        /// change hands the interface the whole model again.
+        /// </summary>
+        private readonly CameraInformationModel _camera = new CameraInformationModel { Zoom = 1 };
 
         /// <summary>
         /// The camera modes offered in the view.
@@ -187,6 +194,94 @@ namespace MelmeNo.TrainingRoom.ViewModels
             }
         }
 
+        public float PositionX
+        {
+            get { return _camera.PositionX; }
+            set
+            {
+                _camera.PositionX = value;
+                _directorInterface.CameraInformationModel = _camera;
+                NotifyOfPropertyChange(() => PositionX);
+            }
+        }
+
+        public float PositionY
+        {
+            get { return _camera.PositionY; }
+            set
+            {
+                _camera.PositionY = value;
+                _directorInterface.CameraInformationModel = _camera;
+                NotifyOfPropertyChange(() => PositionY);
+            }
+        }
+
+        public float PositionZ
+        {
+            get { return _camera.PositionZ; }
+            set
+            {
+                _camera.PositionZ = value;
+                _directorInterface.CameraInformationModel = _camera;
+                NotifyOfPropertyChange(() => PositionZ);
+            }
+        }
+
+        public float TargetX
+        {
+            get { return _camera.TargetX; }
+            set
+            {
+                _camera.TargetX = value;
+                _directorInterface.CameraInformationModel = _camera;
+                NotifyOfPropertyChange(() => TargetX);
+            }
+        }
+
+        public float TargetY
+        {
+            get { return _camera.TargetY; }
+            set
+            {
+                _camera.TargetY = value;
+                _directorInterface.CameraInformationModel = _camera;
+                NotifyOfPropertyChange(() => TargetY);
+            }
+        }
+
+        public float TargetZ
+        {
+            get { return _camera.TargetZ; }
+            set
+            {
+                _camera.TargetZ = value;
+                _directorInterface.CameraInformationModel = _camera;
+                NotifyOfPropertyChange(() => TargetZ);
+            }
+        }
+
+        public float Roll
+        {
+            get { return _camera.Roll; }
+            set
+            {
+                _camera.Roll = value;
+                _directorInterface.CameraInformationModel = _camera;
+                NotifyOfPropertyChange(() => Roll);
+            }
+        }
+
+        public float Zoom
+        {
+            get { return _camera.Zoom; }
+            set
+            {
+                _camera.Zoom = value;
+                _directorInterface.CameraInformationModel = _camera;
+                NotifyOfPropertyChange(() => Zoom);
+            }
+        }
+
         /// <summary>
         /// Injects MelmeNo.Director.dll into the first SSFIV process, handing it the channel
         /// name; Active is set for the view, as the library's Run sets it.
@@ -198,14 +293,15 @@ namespace MelmeNo.TrainingRoom.ViewModels
         }
 
         /// <summary>
-        /// The static and follow cameras read CameraInformationModel, so it starts as a zeroed one.
+        /// The static and follow cameras read CameraInformationModel, so it starts as the camera
+        /// above, at zoom 1.
         /// </summary>
         public DirectorViewModel(IEventAggregator events, GameViewModel gameViewModel) : base(events, gameViewModel)
         {
             DisplayName = Application.Current.TryFindResource("Director").ToString();
             RemoteHooking.IpcCreateServer<DirectorInterface>(ref _channelName, WellKnownObjectMode.Singleton);
             _directorInterface = RemoteHooking.IpcConnectClient<DirectorInterface>(_channelName);
-            _directorInterface.CameraInformationModel = new CameraInformationModel();
+            _directorInterface.CameraInformationModel = _camera;
         }
     }
 }

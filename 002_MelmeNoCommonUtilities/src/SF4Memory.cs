@@ -105,9 +105,9 @@ namespace MelmeNo.Common.Utilities
         /// </summary>
         public String GetCharacter(int player)
         {
-            // Player 1 reads BaseAddress + 0x6A03B8, while every other player number reads the
-            // absolute 0x6A0670 with no BaseAddress added.
-            uint i = ReadUInt((player == 1 ? BaseAddress + 0x6A03B8 : 0x6A0670));
+            // Player 1 reads BaseAddress + 0x6A03B8, while every other player number reads
+            // BaseAddress + 0x6A0670.
+            uint i = ReadUInt(BaseAddress + (player == 1 ? 0x6A03B8 : 0x6A0670));
 
             switch (i)
             {
@@ -297,9 +297,9 @@ namespace MelmeNo.Common.Utilities
         public int GetHealth(int player)
         {
             var health = Convert.ToInt32(ReadUInt(BaseAddress + StatsAddress, new int[] { player == 1 ? 0x8 : 0xC, 0x6c30 }));
-            // Integer division truncates: a raw 65535000 gives 1000, and any raw value below 65535
+            // Integer division truncates: a raw 65536000 gives 1000, and any raw value below 65536
             // gives 0.
-            return health / 65535;
+            return health / 65536;
         }
 
         public int GetStun(int player)
@@ -602,11 +602,11 @@ namespace MelmeNo.Common.Utilities
 
         public void SetCamVector(Vector3D vector)
         {
-            // Vector3D components are doubles, so BitConverter.GetBytes yields 8 bytes each and
-            // the array is 24 bytes: X, then Y, then Z.
-            Byte[] bytes = BitConverter.GetBytes(vector.X).Concat(BitConverter.GetBytes(vector.Y)).Concat(BitConverter.GetBytes(vector.Z)).ToArray();
-            // Writes all 24 bytes in one call starting at offset 0x5A of the camera structure.
-            Write(BaseAddress + CameraAddress, new int[] { 0x130, 0x5A }, bytes);
+            // Vector3D components are doubles; the camera holds floats, so each is narrowed to 4
+            // bytes and the array is 12 bytes: X, then Y, then Z.
+            Byte[] bytes = BitConverter.GetBytes((float)vector.X).Concat(BitConverter.GetBytes((float)vector.Y)).Concat(BitConverter.GetBytes((float)vector.Z)).ToArray();
+            // Writes all 12 bytes in one call over the position at offset 0x90 of the camera structure.
+            Write(BaseAddress + CameraAddress, new int[] { 0x130, 0x90 }, bytes);
         }
 
         public void SetCamTargetX(float value)

@@ -29,8 +29,10 @@ namespace MelmeNo.Common.Utilities
 
             if (responseStream != null)
             {
-                // The bitmap is decoded from the response stream before the response is closed.
-                var bitmap = new Bitmap(responseStream);
+                // A bitmap keeps reading its stream, so it gets a copy that outlives the response.
+                var memoryStream = new MemoryStream();
+                responseStream.CopyTo(memoryStream);
+                var bitmap = new Bitmap(memoryStream);
                 response.Close();
 
                 return bitmap;
@@ -42,8 +44,8 @@ namespace MelmeNo.Common.Utilities
         public static SteamPlayerInformation GetSteamPlayerInformation(long steamId)
         {
             // Takes the first element of the array, in the order the player elements appear in the
-            // response.
-            return GetSteamPlayerInformation(new[] { steamId })[0];
+            // response; with none, or a null array, the default value with no name.
+            return GetSteamPlayerInformation(new[] { steamId })?.FirstOrDefault() ?? default(SteamPlayerInformation);
         }
 
         public static SteamPlayerInformation[] GetSteamPlayerInformation(long[] steamIds)

@@ -35,7 +35,7 @@ namespace MelmeNo.Director
 		/// <summary>
 		/// The _active.
 		/// </summary>
-		private bool _active;
+		private volatile bool _active;
 
 		/// <summary>
 		/// The x axis look angle.
@@ -251,9 +251,11 @@ namespace MelmeNo.Director
 				var window = GetWindowLocation();
 
 				// Get values from owner
+				// The display count is kept at -1 while hidden and 0 while shown, however many frames pass
 				if (Cursor.Position.Y > window.Top + 30)
 				{
-					NativeUtilities.ShowCursor(false);
+					if (NativeUtilities.ShowCursor(false) < -1)
+						NativeUtilities.ShowCursor(true);
 					Cursor.Position = new System.Drawing.Point
 					{
 						X = (int)window.Left + device.Viewport.Width / 2,
@@ -262,7 +264,8 @@ namespace MelmeNo.Director
 				}
 				else
 				{
-					NativeUtilities.ShowCursor(true);
+					if (NativeUtilities.ShowCursor(true) > 0)
+						NativeUtilities.ShowCursor(false);
 				}
 			}
 
@@ -898,6 +901,10 @@ namespace MelmeNo.Director
 			ptr += 0x44;
 			ptr = (IntPtr)Marshal.ReadInt32(ptr);
 
+			// The temporary device and Direct3D object are no longer needed
+			dev.Dispose();
+			device9.Dispose();
+
 			// hook the present function			
 			this._endSceneHooker = LocalHook.Create(
 				ptr,
@@ -1040,15 +1047,19 @@ namespace MelmeNo.Director
 			if (_director)
 				Director(_device);
 
-			// Check if the source rectangle is set
-			if (pSourceRect == null || (*pSourceRect == Rectangle.Empty))
+			// Check if the source and destination rectangles are set
+			if (pSourceRect == null || pDestRect == null || (*pSourceRect == Rectangle.Empty))
 				return
 					_device.Present().Code;
 
+			// The game's RECTs hold left, top, right and bottom where a Rectangle holds X, Y, width and height
+			var source = Rectangle.FromLTRB(pSourceRect->X, pSourceRect->Y, pSourceRect->Width, pSourceRect->Height);
+			var destination = Rectangle.FromLTRB(pDestRect->X, pDestRect->Y, pDestRect->Width, pDestRect->Height);
+
 			// Call the Orginal present function
 			return windowOverride != IntPtr.Zero
-				? _device.Present(*pSourceRect, *pDestRect, windowOverride).Code
-				: _device.Present(*pSourceRect, *pDestRect).Code;
+				? _device.Present(source, destination, windowOverride).Code
+				: _device.Present(source, destination).Code;
 		}
 	}
 }

@@ -155,17 +155,19 @@ namespace MelmeNo.Injector.Remotes
             if (!Active)
                 return;
 
-            if (e.KeyData == Keys.U) ZIn = false;
-            if (e.KeyData == Keys.J) ZOut = false;
-            if (e.KeyData == Keys.H) Left = false;
-            if (e.KeyData == Keys.K) Right = false;
-            if (e.KeyData == Keys.Y) Up = false;
-            if (e.KeyData == Keys.I) Down = false;
-            if (e.KeyData == Keys.M) RollR = false;
-            if (e.KeyData == Keys.N) RollL = false;
+            // KeyCode leaves the modifier bits out, so a key released while Shift or Ctrl is down
+            // still clears its flag.
+            if (e.KeyCode == Keys.U) ZIn = false;
+            if (e.KeyCode == Keys.J) ZOut = false;
+            if (e.KeyCode == Keys.H) Left = false;
+            if (e.KeyCode == Keys.K) Right = false;
+            if (e.KeyCode == Keys.Y) Up = false;
+            if (e.KeyCode == Keys.I) Down = false;
+            if (e.KeyCode == Keys.M) RollR = false;
+            if (e.KeyCode == Keys.N) RollL = false;
 
-            if (e.KeyData == Keys.D7) ZoomOut = false;
-            if (e.KeyData == Keys.D8) ZoomIn = false;
+            if (e.KeyCode == Keys.D7) ZoomOut = false;
+            if (e.KeyCode == Keys.D8) ZoomIn = false;
         }
 
         public void CheckIfForeground(out bool foreground)

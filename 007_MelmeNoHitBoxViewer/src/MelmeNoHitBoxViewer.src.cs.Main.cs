@@ -288,6 +288,7 @@ namespace MelmeNo.HitBoxViewer
 			}
 			catch (Exception exception)
 			{
+				_sprite?.Dispose();
 				_sharedInterface.WriteLine(exception.Message);
 			}
 		}
@@ -453,6 +454,8 @@ namespace MelmeNo.HitBoxViewer
 				// Blocks the render thread until every model's DoneEvent is set, so the lists are
 				// complete before they are read.
 				WaitHandle.WaitAll(waitHandlers);
+				foreach (var waitHandler in waitHandlers)
+					waitHandler.Dispose();
 				var listOfData = BaseProcessorModel.BoxDataList.ToList();
 				listOfData.Sort(comparison);
 
@@ -481,14 +484,18 @@ namespace MelmeNo.HitBoxViewer
 					ProcessInformation(_device);
 			}
 
-			// A null or empty source rectangle leads to a plain Present; otherwise the game's
-			// rectangles and, when given, its window override are passed on. The region argument
-			// is never forwarded.
-			if (pSourceRect == (Rectangle*)0 || *pSourceRect == Rectangle.Empty)
+			// A null or empty source rectangle, or a null destination, leads to a plain Present;
+			// otherwise the game's rectangles and, when given, its window override are passed on.
+			// The region argument is never forwarded.
+			if (pSourceRect == (Rectangle*)0 || pDestRect == (Rectangle*)0 || *pSourceRect == Rectangle.Empty)
 				return _device.Present().Code;
+			// The game's RECTs hold left, top, right and bottom where a Rectangle holds X, Y, width
+			// and height.
+			var source = Rectangle.FromLTRB(pSourceRect->X, pSourceRect->Y, pSourceRect->Width, pSourceRect->Height);
+			var destination = Rectangle.FromLTRB(pDestRect->X, pDestRect->Y, pDestRect->Width, pDestRect->Height);
 			return windowOverride != IntPtr.Zero ? 
-				_device.Present(*pSourceRect, *pDestRect, windowOverride).Code : 
-				_device.Present(*pSourceRect, *pDestRect).Code;
+				_device.Present(source, destination, windowOverride).Code : 
+				_device.Present(source, destination).Code;
 		}
 
 		/// <summary>
@@ -519,7 +526,8 @@ namespace MelmeNo.HitBoxViewer
 
 			// A throwaway 1×1 hardware device is created only to find Present's address; devices
 			// of the same class share that code, so hooking it also catches the game's device.
-			var device = new Device(new Direct3D(), 0, DeviceType.Hardware, IntPtr.Zero, CreateFlags.HardwareVertexProcessing | CreateFlags.PureDevice, new PresentParameters
+			var direct3D = new Direct3D();
+			var device = new Device(direct3D, 0, DeviceType.Hardware, IntPtr.Zero, CreateFlags.HardwareVertexProcessing | CreateFlags.PureDevice, new PresentParameters
 			{
 				BackBufferWidth = 1,
 				BackBufferHeight = 1
@@ -531,6 +539,8 @@ namespace MelmeNo.HitBoxViewer
 			ptr = (IntPtr)Marshal.ReadInt32(ptr);
 			ptr = (IntPtr)((int)(IntPtr)ptr + 68);
 			ptr = (IntPtr)Marshal.ReadInt32(ptr);
+			device.Dispose();
+			direct3D.Dispose();
 			_endSceneHooker = LocalHook.Create(ptr, new DPresent(PresentHook), this);
 			var threadAcl = _endSceneHooker.ThreadACL;
 			var numArray = new int[1];

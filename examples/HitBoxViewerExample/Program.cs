@@ -87,7 +87,7 @@ namespace HitBoxViewerExample
         {
             var stats = game.BaseAddress + Stats;
             game.Write(game.BaseAddress + 0x6A03B8, 6); // player 1: Guile; player 2 stays Ryu (0)
-            game.Write(0x6A0670, 0);
+            game.Write(game.BaseAddress + 0x6A0670, 0);
             game.Write(0xAAD7B4, BitConverter.GetBytes(0.16f)); // projection width and height
             game.Write(0xAAD7B8, BitConverter.GetBytes(0.09f));
             game.SetCamX(0f);

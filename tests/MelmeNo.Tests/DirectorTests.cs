@@ -71,9 +71,9 @@ namespace MelmeNo.Tests
         /// <summary>
         /// One Present of the game's device, through whatever is installed at its address.
         /// </summary>
-        private int Frame()
+        private int Frame(IntPtr sourceRect = default(IntPtr))
         {
-            return (int)LocalHook.GetInstalled(_present).Call(_device.ComPointer, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+            return (int)LocalHook.GetInstalled(_present).Call(_device.ComPointer, sourceRect, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
         }
 
         private static void Xdotool(string arguments)
@@ -269,6 +269,15 @@ namespace MelmeNo.Tests
             Assert.Equal(1u, _game.ReadUInt(_game.BaseAddress + PauseFlag));
             Frame();
             Assert.Equal(1u, _game.ReadUInt(_game.BaseAddress + PauseFlag));
+        }
+
+        [Fact]
+        public void ASourceRectangleWithNoDestinationIsPresented()
+        {
+            var source = Marshal.AllocHGlobal(16);
+            Marshal.Copy(new[] { 0, 0, 320, 240 }, 0, source, 4);
+            Assert.Equal(0, Frame(source));
+            Marshal.FreeHGlobal(source);
         }
 
         [Fact]

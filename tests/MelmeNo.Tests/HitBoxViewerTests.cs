@@ -72,10 +72,10 @@ namespace MelmeNo.Tests
         /// <summary>
         /// One Present of the game's device; returns what it drew.
         /// </summary>
-        private List<Drawing.Draw> Frame()
+        private List<Drawing.Draw> Frame(IntPtr sourceRect = default(IntPtr))
         {
             _draws.Clear();
-            LocalHook.GetInstalled(_present).Call(_device.ComPointer, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+            LocalHook.GetInstalled(_present).Call(_device.ComPointer, sourceRect, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
             return _draws.ToList();
         }
 
@@ -137,7 +137,7 @@ namespace MelmeNo.Tests
         private void Scene()
         {
             _game.Write(_game.BaseAddress + 0x6A03B8, 6);
-            _game.Write(0x6A0670, 0);
+            _game.Write(_game.BaseAddress + 0x6A0670, 0);
             for (var player = 0; player < 2; player++)
             {
                 var slot = player == 0 ? 0x8 : 0xC;
@@ -288,6 +288,16 @@ namespace MelmeNo.Tests
             Assert.Equal(new[] { "Sprite.Draw" }, draws.Select(d => d.Call));
             Assert.StartsWith("MelmeNo.png", draws[0].Text);
             Assert.Equal(12345, _game.GetSpeed());
+        }
+
+        [Fact]
+        public void ASourceRectangleWithNoDestinationIsPresented()
+        {
+            var source = Marshal.AllocHGlobal(16);
+            Marshal.Copy(new[] { 0, 0, 640, 360 }, 0, source, 4);
+            // Presents without reading the missing destination.
+            Frame(source);
+            Marshal.FreeHGlobal(source);
         }
 
         [Fact]

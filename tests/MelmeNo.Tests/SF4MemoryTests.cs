@@ -53,7 +53,7 @@ namespace MelmeNo.Tests
                 m.Write(m.CalculatePointer(B + Stats, new[] { Slot(p), 0x2190 }) + 0x4CEA, new byte[] { (byte)(50 + p), 0 });
             }
             m.Write(B + 0x6A03B8, 0);
-            m.Write(0x6A0670, 34);
+            m.Write(B + 0x6A0670, 34);
             m.Write(B + 0x6A0E90, new[] { 0x130 }, 12);
 
             var rows = m.GetAllPlayerInfo();
@@ -68,7 +68,7 @@ namespace MelmeNo.Tests
         [Fact]
         public void MeterGettersScaleTheRawValues()
         {
-            m.Write(B + Stats, new[] { 0x8, 0x6C30 }, 65535000);
+            m.Write(B + Stats, new[] { 0x8, 0x6C30 }, 65536000);
             m.Write(B + Stats, new[] { 0xC, 0x6C30 }, 65534);
             m.Write(B + Stats, new[] { 0x8, 0x6C64 }, 32768000);
             m.Write(B + Stats, new[] { 0x8, 0x6C38 }, 65536000);
@@ -82,12 +82,12 @@ namespace MelmeNo.Tests
         public void CharacterNamesFallBackToThePlayerNumber()
         {
             m.Write(B + 0x6A03B8, 43);
-            m.Write(0x6A0670, 17);
+            m.Write(B + 0x6A0670, 17);
             Assert.Equal("Decapre", m.GetCharacter(1));
             Assert.Equal("Akuma", m.GetCharacter(2));
 
             m.Write(B + 0x6A03B8, 44);
-            m.Write(0x6A0670, -1);
+            m.Write(B + 0x6A0670, -1);
             Assert.Equal("P1", m.GetCharacter(1));
             Assert.Equal("P2", m.GetCharacter(2));
         }
@@ -107,7 +107,7 @@ namespace MelmeNo.Tests
         [InlineData(0, -1, -1, -1)]  // every other character
         public void ChargeLayoutFollowsTheCharacter(int character, int first, int second, int third)
         {
-            m.Write(0x6A0670, character);
+            m.Write(B + 0x6A0670, character);
             for (int offset = 0; offset <= 48; offset += 16)
                 m.Write(B + Stats + 0x20, new[] { 0xC, 0x1594, 4 + offset }, 100 + offset);
 

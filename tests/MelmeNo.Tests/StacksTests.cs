@@ -88,7 +88,7 @@ namespace MelmeNo.Tests
 
         private void WriteCombos(string name) => File.WriteAllText(Path.Combine(_root, "combos", "stackconfig.xml"),
             $"<stackconfig name='{name}' domain='127.0.0.1' stackdir='combos'><description>Bread and butter</description>" +
-            "<substack name='one' dir=''/><substack name='Two' dir='two'/></stackconfig>");
+            "<substack name='one'/><substack name='Two' dir='two'/></stackconfig>");
 
         private static void WaitFor(Func<bool> condition)
         {
@@ -140,14 +140,16 @@ namespace MelmeNo.Tests
         {
             StackGeneratorUtilities.GenerateSubStack(new DirectoryInfo(Path.Combine(_root, "combos", "one")));
             var stack = new StackViewModel(_events, new Uri(Combos));
+            // Activated at once, as the stacks conductor does, while the first download runs.
+            ((IActivate)stack).Activate();
             WaitFor(() => stack.ActiveItem != null);
 
             Assert.Equal(new[] { "Combos", "Bread and butter", "127.0.0.1", "combos" }, new[] { stack.Name, stack.Description, stack.Domain, stack.StackDir });
             Assert.Equal(new[] { "one", "Two" }, stack.Items.Select(section => section.DisplayName));
             Assert.Equal(new[] { Site + "combos/one/", Site + "combos/two/" }, stack.Items.Select(section => section.Location.AbsoluteUri));
             Assert.Same(stack.Items[0], stack.ActiveItem);
-            ((IActivate)stack).Activate();
             WaitFor(() => stack.ActiveItem.Files.Single() == "bnb.cmb");
+            Assert.Equal(1, _requests["/combos/stackconfig.xml"]);
         }
 
         [Fact]
@@ -159,7 +161,12 @@ namespace MelmeNo.Tests
             _down = false;
             Assert.Null(stack.Name);
 
-            ((IActivate)stack).Activate();
+            // The failed download clears the flag just after it is answered; an activation then downloads again.
+            WaitFor(() =>
+            {
+                if (!stack.Items.Any()) { ((IDeactivate)stack).Deactivate(false); ((IActivate)stack).Activate(); }
+                return _requests["/combos/stackconfig.xml"] == 2;
+            });
             WaitFor(() => _requests["/combos/one/substack.xml"] == 1);
             Assert.Equal("Combos", stack.Name);
             Assert.Empty(stack.Items[0].Files);

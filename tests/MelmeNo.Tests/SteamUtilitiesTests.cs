@@ -60,6 +60,9 @@ namespace MelmeNo.Tests
 
             Assert.Equal("Ryu", player.PersonaName);
             Assert.Equal(184, player.Avatar.Width);
+
+            // An id the service has no player for gives the default value, not an exception.
+            Assert.Null(SteamUtilities.GetSteamPlayerInformation(Unknown).PersonaName);
         }
 
         [Fact]

@@ -2,8 +2,8 @@
  * Represents one collection. It downloads the XML description at Location on a background task and
  * copies its name, description, domain and directory attributes into properties. It then builds
  * one section per substack element, adding sections and activating the first one on the UI thread.
- * A successful parse marks the collection as cached, so later activations skip the download, while
- * a network failure clears the flag so that the next activation tries again.
+ * A download marks the collection as cached, so later activations skip it, while a network or
+ * parse failure clears the flag so that the next activation tries again.
  */
 using System;
 using System.Linq;
@@ -24,8 +24,8 @@ namespace MelmeNo.Stacks.ViewModels
 
         private readonly IEventAggregator _events;
         /// <summary>
-        /// Set only after a download and parse succeed, and reset on WebException so that
-        /// OnActivate retries.
+        /// Set when a download starts, so that an activation meanwhile starts no second one, and
+        /// reset when the download or parse fails so that OnActivate retries.
         /// </summary>
         private bool _isCached;
 
@@ -44,6 +44,7 @@ namespace MelmeNo.Stacks.ViewModels
         /// </summary>
         internal void ProcessStackConfig()
         {
+            _isCached = true;
             Task.Run(() =>
             {
                 try
@@ -67,7 +68,7 @@ namespace MelmeNo.Stacks.ViewModels
                         var subStacks = stackConfigElement.Elements("substack");
                         foreach (var subStack in subStacks)
                         {
-                            var subStackDir = subStack.Attribute("dir").Value;
+                            var subStackDir = subStack.Attribute("dir")?.Value;
                             var subStackName = subStack.Attribute("name").Value;
                             
                             if (string.IsNullOrEmpty(subStackDir))
@@ -92,7 +93,7 @@ namespace MelmeNo.Stacks.ViewModels
 
                     _isCached = true;
                 }
-                catch (WebException)
+                catch (Exception)
                 {
                     _isCached = false;
                 }
@@ -103,8 +104,8 @@ namespace MelmeNo.Stacks.ViewModels
         {
             _events = events;
             Location = location;
-            // The download starts as soon as the object is built, so the first activation can
-            // fetch again if it comes before the flag is set.
+            // The download starts as soon as the object is built; an activation before it ends
+            // starts no second one.
             ProcessStackConfig();
         }
     }

@@ -1,8 +1,8 @@
 /*
  * One section of a collection: the subfolder published at Location. On activation it downloads,
  * on a background task, the description file that StackGeneratorUtilities.GenerateSubStack wrote
- * into that subfolder and lists the files it names. As in StackViewModel, a successful parse marks
- * the section as cached, and a network failure leaves it uncached so the next activation tries again.
+ * into that subfolder and lists the files it names. A successful parse marks the section as cached,
+ * and a network failure leaves it uncached so the next activation tries again.
  */
 using System;
 using System.Linq;

@@ -96,6 +96,10 @@ namespace MelmeNo.TrainingRoom.ViewModels
         /// </summary>
         private SF4Memory _sf4Memory;
         private TimeLineViewModel _timeLineViewModel;
+        /// <summary>
+        /// The running loop, if any; ToggleAutoReversal starts no second one beside it.
+        /// </summary>
+        private Thread _reversalThread;
 
         public Boolean ReversalOnIdle
         {
@@ -178,11 +182,12 @@ namespace MelmeNo.TrainingRoom.ViewModels
         }
 
         /// <summary>
-        /// Builds the thread without starting it; ToggleAutoReversal starts it.
+        /// Builds the thread without starting it; ToggleAutoReversal starts it. A background
+        /// thread, so it does not keep the program alive once its window is closed.
         /// </summary>
         private Thread RunAutoReversal()
         {
-            var thread = new Thread(DoReversalLoop);
+            var thread = new Thread(DoReversalLoop) { IsBackground = true };
             return thread;
         }
 
@@ -198,8 +203,8 @@ namespace MelmeNo.TrainingRoom.ViewModels
                 var playerTwoAnimation = (Int32)_sf4Memory.GetAnimationScript((Int32)PlayerNumber);
                 
                 // Short-circuit evaluation means a block match skips the damage check, so only one
-                // trigger message is logged per pass.
-                if (TriggerOnBlock(playerTwoAnimation) || TriggerOnDamage(playerTwoAnimation))
+                // trigger message is logged per pass. An empty timeline has nothing to play.
+                if (TimeLineViewModel.TimeLineItems.Any() && (TriggerOnBlock(playerTwoAnimation) || TriggerOnDamage(playerTwoAnimation)))
                 {
                     Console.WriteLine("Waiting for interrupt");
                     // Waits until Lenience < Interrupt < total WaitFrames + Lenience; for example,
@@ -306,12 +311,13 @@ namespace MelmeNo.TrainingRoom.ViewModels
         public void ToggleAutoReversal()
         {
             // Nothing starts while the timeline is disabled, so the timeline must be enabled
-            // before this is called.
-            if (TimeLineViewModel.Enabled)
+            // before this is called, nor while the loop still runs.
+            if (TimeLineViewModel.Enabled && (_reversalThread == null || !_reversalThread.IsAlive))
             {
                 _sf4Memory = new SF4Memory();
                 _sf4Memory.InitializeMemory();
-                RunAutoReversal().Start();
+                _reversalThread = RunAutoReversal();
+                _reversalThread.Start();
             }
         }
 

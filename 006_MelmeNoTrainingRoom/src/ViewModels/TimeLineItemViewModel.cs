@@ -30,7 +30,9 @@ namespace MelmeNo.TrainingRoom.ViewModels {
                 if (value == _inputItemViewModel) {
                     return;
                 }
+                _inputItemViewModel.PropertyChanged -= InputItemViewModelPropertyChanged;
                 _inputItemViewModel = value;
+                _inputItemViewModel.PropertyChanged += InputItemViewModelPropertyChanged;
                 NotifyOfPropertyChange(() => InputItemViewModel);
                 Update();
             }
@@ -125,6 +127,7 @@ namespace MelmeNo.TrainingRoom.ViewModels {
                 NotifyOfPropertyChange(() => WaitFrames);
                 NotifyOfPropertyChange(() => StartFrame);
                 NotifyOfPropertyChange(() => Description);
+                (Parent as TimeLineViewModel)?.Items.Apply(item => item.NotifyOfPropertyChange(() => StartFrame));
             }
         }
 
@@ -133,7 +136,6 @@ namespace MelmeNo.TrainingRoom.ViewModels {
                 var index = ((TimeLineViewModel)Parent).TimeLineItems.IndexOf(this);
                 var preceedingItems = ((TimeLineViewModel)Parent).TimeLineItems.Take(index);
                 var retval = (UInt64)preceedingItems.Sum(item => item.WaitFrames);
-                ((TimeLineViewModel)Parent).Items.Apply(item => item.NotifyOfPropertyChange(() => StartFrame));
                 return retval;
             }
         }

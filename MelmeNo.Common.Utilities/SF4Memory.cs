@@ -434,8 +434,7 @@ namespace MelmeNo.Common.Utilities
         /// </summary>
         public uint GetAnimationScript(int player)
         {
-            uint animScript = ReadUInt(BaseAddress + StatsAddress, new int[] { player == 1 ? 0x8 : 0xC, 0xB0, 0x18 });
-            return animScript;
+            return ReadUInt(BaseAddress + StatsAddress, new int[] { player == 1 ? 0x8 : 0xC, 0xB0, 0x18 });
         }
 
         public ushort GetAnimFrame(int player)
@@ -450,10 +449,7 @@ namespace MelmeNo.Common.Utilities
         /// </summary>
         public float[] GetTransform()
         {
-            float[] p1t = new float[2];
-            p1t[0] = ReadFloat(0xAAD7B4);
-            p1t[1] = ReadFloat(0xAAD7B8);
-            return(p1t);
+            return new float[] { ReadFloat(0xAAD7B4), ReadFloat(0xAAD7B8) };
         }
 
         /// <summary>
@@ -477,19 +473,19 @@ namespace MelmeNo.Common.Utilities
             {
                 // Each array is 8 bytes, matching the 0x8 length cleared in the other branch, and
                 // goes to the address in the same position below.
-                byte[] NopD90 = new byte[] { 0x66, 0x0F, 0xD6, 0x88, 0x90, 0x00, 0x00, 0x00 };
-                byte[] NopD98 = new byte[] { 0x66, 0x0F, 0xD6, 0x88, 0x98, 0x00, 0x00, 0x00 };
-                byte[] NopDA0 = new byte[] { 0x66, 0x0F, 0xD6, 0x88, 0xA0, 0x00, 0x00, 0x00 };
-                byte[] NopDA8 = new byte[] { 0x66, 0x0F, 0xD6, 0x88, 0xA8, 0x00, 0x00, 0x00 };
-                byte[] NopBB0 = new byte[] { 0xF3, 0x0F, 0x11, 0xA0, 0xB0, 0x00, 0x00, 0x00 };
-                byte[] NopBD8 = new byte[] { 0xF3, 0x0F, 0x11, 0x80, 0xD8, 0x00, 0x00, 0x00 };
+                byte[] originalD90 = new byte[] { 0x66, 0x0F, 0xD6, 0x88, 0x90, 0x00, 0x00, 0x00 };
+                byte[] originalD98 = new byte[] { 0x66, 0x0F, 0xD6, 0x88, 0x98, 0x00, 0x00, 0x00 };
+                byte[] originalDA0 = new byte[] { 0x66, 0x0F, 0xD6, 0x88, 0xA0, 0x00, 0x00, 0x00 };
+                byte[] originalDA8 = new byte[] { 0x66, 0x0F, 0xD6, 0x88, 0xA8, 0x00, 0x00, 0x00 };
+                byte[] originalBB0 = new byte[] { 0xF3, 0x0F, 0x11, 0xA0, 0xB0, 0x00, 0x00, 0x00 };
+                byte[] originalBD8 = new byte[] { 0xF3, 0x0F, 0x11, 0x80, 0xD8, 0x00, 0x00, 0x00 };
 
-                WriteBytes(0x57274E, NopD90);
-                WriteBytes(0x57275B, NopD98);
-                WriteBytes(0x57277F, NopDA0);
-                WriteBytes(0x57278C, NopDA8);
-                WriteBytes(0x5727A0, NopBB0);
-                WriteBytes(0x5727B5, NopBD8);
+                WriteBytes(0x57274E, originalD90);
+                WriteBytes(0x57275B, originalD98);
+                WriteBytes(0x57277F, originalDA0);
+                WriteBytes(0x57278C, originalDA8);
+                WriteBytes(0x5727A0, originalBB0);
+                WriteBytes(0x5727B5, originalBD8);
             }
         }
 
@@ -509,13 +505,13 @@ namespace MelmeNo.Common.Utilities
         }
 
         /// <summary>
-        /// Writes one of two 6-byte sequences at absolute 0x554011: enabled writes the array named
-        /// original, and disabled writes the one named value. Both arrays are the same length, so
-        /// toggling only ever touches those six bytes.
+        /// Writes one of two 6-byte sequences at absolute 0x554011: enabled writes the game's
+        /// original conditional jump, and disabled the patch, an unconditional jump to the same
+        /// place. Both arrays are the same length, so toggling only ever touches those six bytes.
         /// </summary>
         public void CinematicCamera(bool enabled)
         {
-            byte[] value = new byte[] { 0xE9, 0x97, 0x00, 0x00, 0x00, 0x90 };
+            byte[] patch = new byte[] { 0xE9, 0x97, 0x00, 0x00, 0x00, 0x90 };
             byte[] original = new byte[] { 0x0F, 0x84, 0x96, 0x00, 0x00, 0x00 };
 
             if (enabled)
@@ -524,26 +520,25 @@ namespace MelmeNo.Common.Utilities
             }
             else
             {
-                WriteBytes(0x554011, value);
+                WriteBytes(0x554011, patch);
             }
         }
 
         /// <summary>
-        /// Uses the same six-byte toggle at 0x572B87, but here enabled writes the array named value
-        /// and disabled writes the one named original, the opposite pairing to CinematicCamera.
+        /// Uses the same six-byte toggle at 0x572B87, with the same pairing as CinematicCamera.
         /// </summary>
         public void SetCamShake(bool enabled)
         {
-            byte[] value = new byte[] { 0x0F, 0x84, 0x3A, 0x01, 0x00, 0x00 };
-            byte[] original = new byte[] { 0xE9, 0x3B, 0x01, 0x00, 0x00, 0x90 };
+            byte[] original = new byte[] { 0x0F, 0x84, 0x3A, 0x01, 0x00, 0x00 };
+            byte[] patch = new byte[] { 0xE9, 0x3B, 0x01, 0x00, 0x00, 0x90 };
 
             if (enabled)
             {
-                WriteBytes(0x572B87, value);
+                WriteBytes(0x572B87, original);
             }
             else
             {
-                WriteBytes(0x572B87, original);
+                WriteBytes(0x572B87, patch);
             }
         }
 
@@ -573,10 +568,9 @@ namespace MelmeNo.Common.Utilities
         }
 
         /// <summary>
-        /// Despite its name, this reads the roll float at 0x130, 0xB0, and the void
-        /// SetCamRoll(float) overload below writes it.
+        /// Reads the roll float at 0x130, 0xB0, which SetCamRoll below writes.
         /// </summary>
-        public float SetCamRoll()
+        public float GetCamRoll()
         {
             return ReadFloat(BaseAddress + CameraAddress, new int[] { 0x130, 0xB0 });
         }
@@ -650,11 +644,11 @@ namespace MelmeNo.Common.Utilities
 
         /// <summary>
         /// Reads the uint at 0x60DC for player 1, or 0x60E0 for anyone else, past the frame-counter
-        /// pointer. Convert.ToUInt32 on a uint returns it unchanged.
+        /// pointer.
         /// </summary>
         public uint GetInputs(int player)
         {
-            return Convert.ToUInt32(ReadUInt(BaseAddress + FrameCounterBase, new int[] { player == 1 ? 0x60DC : 0x60E0 }));
+            return ReadUInt(BaseAddress + FrameCounterBase, new int[] { player == 1 ? 0x60DC : 0x60E0 });
         }
 
         /// <summary>
@@ -948,11 +942,7 @@ namespace MelmeNo.Common.Utilities
         public float[] GetDistanceBoxes(int player)
         {
             byte[] bytes = ReadArrayOfBytes(BaseAddress + StatsAddress, new int[] { player == 1 ? 0x8 : 0xC, 0x1860 }, 56);
-            float i = BitConverter.ToSingle(bytes, 0);
-            float h = BitConverter.ToSingle(bytes, 4);
-            float j = BitConverter.ToSingle(bytes, 48);
-            float l = BitConverter.ToSingle(bytes, 52);
-            return new float[] { i, h, j, l };
+            return new float[] { BitConverter.ToSingle(bytes, 0), BitConverter.ToSingle(bytes, 4), BitConverter.ToSingle(bytes, 48), BitConverter.ToSingle(bytes, 52) };
         }
 
         /// <summary>

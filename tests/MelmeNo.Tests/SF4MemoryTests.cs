@@ -133,7 +133,7 @@ namespace MelmeNo.Tests
             m.SetCamTargetX(4); m.SetCamTargetY(5); m.SetCamTargetZ(6);
             m.SetCamRoll(7f); m.SetCamZoom(8);
 
-            Assert.Equal(new float[] { 1, 2, 3, 4, 5, 6, 7, 8 }, new[] { m.GetCameraPositionX(), m.GetCameraPositionY(), m.GetCameraPositionZ(), m.GetCameraTargetX(), m.GetCameraTargetY(), m.GetCameraTargetZ(), m.SetCamRoll(), m.GetCamZoom() });
+            Assert.Equal(new float[] { 1, 2, 3, 4, 5, 6, 7, 8 }, new[] { m.GetCameraPositionX(), m.GetCameraPositionY(), m.GetCameraPositionZ(), m.GetCameraTargetX(), m.GetCameraTargetY(), m.GetCameraTargetZ(), m.GetCamRoll(), m.GetCamZoom() });
         }
 
         [Fact]

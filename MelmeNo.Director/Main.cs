@@ -25,7 +25,7 @@ namespace MelmeNo.Director
 		/// <summary>
 		/// Tolerance for float comparisons
 		/// </summary>
-		private const double Tolerance = 0.0000999999974737875d;
+		private const double Tolerance = 0.0001f;
 
 		/// <summary>
 		/// The _director interface.
@@ -83,9 +83,9 @@ namespace MelmeNo.Director
 		private bool _disableCinematicCam;
 
 		/// <summary>
-		/// The _end scene hooker.
+		/// The Present hook.
 		/// </summary>
-		private LocalHook _endSceneHooker;
+		private LocalHook _presentHooker;
 
 		/// <summary>
 		/// The camera rot amount for free cam.
@@ -241,7 +241,7 @@ namespace MelmeNo.Director
 
 			// The mode number from the controller is cast directly to the enum. A value with no
 			// matching case leaves the camera untouched.
-			DirectorInterface.CameraTypeEnum selectedCamera = (DirectorInterface.CameraTypeEnum)(int)camMode;
+			DirectorInterface.CameraTypeEnum selectedCamera = (DirectorInterface.CameraTypeEnum)camMode;
 
 			// Only process Keyboard and Mouse input if the window is currently in focus
 			bool isForeground;
@@ -399,7 +399,7 @@ namespace MelmeNo.Director
 				case DirectorInterface.CameraTypeEnum.Free:
 					{
 						// Free mode ignores all input while the game window is not in the
-						// foreground. Track and Stable modes still update.
+						// foreground. Follow and Static modes still update.
 						if (isForeground)
 						{
 							// Turn and roll
@@ -416,7 +416,7 @@ namespace MelmeNo.Director
 							{
 								// Scrolling up lowers zoom. For example, a Z of 120 at sensitivity
 								// 1 subtracts 0.01.
-								_freeZoom += (float)-(mouseState.Z / 12000.0f) * _mouseSensitivity;
+								_freeZoom += -(mouseState.Z / 12000.0f) * _mouseSensitivity;
 							}
 
 							FreeViewMode(mouseState.X, mouseState.Y);
@@ -458,14 +458,14 @@ namespace MelmeNo.Director
 			float p1HeadY = _sf4Memory.GetP1HeadY();
 			float p2HeadY = _sf4Memory.GetP2HeadY();
 
-			bool t2Follow, t2FollowReverse;
-			bool t3Follow, t3FollowReverse;
+			bool p1FollowEnable, p1HeadFollowEnable;
+			bool p2FollowEnable, p2HeadFollowEnable;
 			bool p1LookAtEnable, p2LookAtEnable;
 			bool p1HeadLookAtEnable, p2HeadLookAtEnable;
-			bool mouseControl, lockBehindEnable;
+			bool freeMovementEnable, freeAngleEnable;
 			CameraInformationModel followCamModel;
 
-			_directorInterface.GetFollowCamSettings(out followCamModel, out t2Follow, out t2FollowReverse,out t3Follow, out t3FollowReverse, out p1LookAtEnable, out p1HeadLookAtEnable, out p2LookAtEnable, out p2HeadLookAtEnable, out mouseControl, out lockBehindEnable);
+			_directorInterface.GetFollowCamSettings(out followCamModel, out p1FollowEnable, out p1HeadFollowEnable,out p2FollowEnable, out p2HeadFollowEnable, out p1LookAtEnable, out p1HeadLookAtEnable, out p2LookAtEnable, out p2HeadLookAtEnable, out freeMovementEnable, out freeAngleEnable);
 
 			// Compare back to the old values to see if the camera has been updated.
 			if (Math.Abs(followCamModel.PositionX - _xPosFollow) > Tolerance ||
@@ -491,7 +491,7 @@ namespace MelmeNo.Director
 			// SF4 cam switches when the player jumps
 			if (p1X > p2X)
 			{
-				if (t2Follow || t2FollowReverse)
+				if (p1FollowEnable || p1HeadFollowEnable)
 				{
 					// Mirror the position offset
 					_xPosFollow = -_xPosFollow;
@@ -505,7 +505,7 @@ namespace MelmeNo.Director
 			}
 			else
 			{
-				if (t3Follow || t3FollowReverse)
+				if (p2FollowEnable || p2HeadFollowEnable)
 				{
 					// Mirror the position offset
 					_xPosFollow = -_xPosFollow;
@@ -518,7 +518,7 @@ namespace MelmeNo.Director
 				}
 			}
 
-			if (t2Follow)
+			if (p1FollowEnable)
 			{
 				_sf4Memory.SetCamX(p1X + _xPosFollow);
 				_sf4Memory.SetCamY(p1Y + _yPosFollow);
@@ -527,7 +527,7 @@ namespace MelmeNo.Director
 			}
 			else
 			{
-				if (t3Follow)
+				if (p2FollowEnable)
 				{
 					_sf4Memory.SetCamX(p2X + _xPosFollow);
 					_sf4Memory.SetCamY(p2Y + _yPosFollow);
@@ -553,7 +553,7 @@ namespace MelmeNo.Director
 
 			// The head-based settings are applied after the body-based ones, so when both are
 			// enabled the head position wins.
-			if (t2FollowReverse)
+			if (p1HeadFollowEnable)
 			{
 				_sf4Memory.SetCamX(p1HeadX + _xPosFollow);
 				_sf4Memory.SetCamY(p1HeadY + _yPosFollow);
@@ -561,7 +561,7 @@ namespace MelmeNo.Director
 			}
 			else
 			{
-				if (t3FollowReverse)
+				if (p2HeadFollowEnable)
 				{
 					_sf4Memory.SetCamX(p2HeadX + _xPosFollow);
 					_sf4Memory.SetCamY(p2HeadY + _yPosFollow);
@@ -585,14 +585,14 @@ namespace MelmeNo.Director
 				}
 			}
 
-			if (mouseControl)
+			if (freeMovementEnable)
 			{
 				// In movementOnly mode the rotation is the identity and the target is not written.
 				// Keys move the camera along +Z and its sideways axis only.
 				FreeViewMode(mouseX, mouseY, true, false);
 			}
 
-			if (lockBehindEnable)
+			if (freeAngleEnable)
 			{
 				// In angleOnly mode the mouse turns the target but the camera position is never
 				// written.
@@ -664,8 +664,8 @@ namespace MelmeNo.Director
 			if (isForeground)
 			{
 				// Get our key state
-				bool forward, backward, left, right, slideRight, slideLeft, cameraDown, cameraUp, rollRight, rollLeft;
-				_directorInterface.GetKeyboardState(out slideRight, out slideLeft, out left, out right, out rollLeft, out rollRight, out forward, out backward, out cameraDown, out cameraUp);
+				bool forward, backward, left, right, up, down, zoomIn, zoomOut, rollL, rollR;
+				_directorInterface.GetKeyboardState(out up, out down, out left, out right, out rollR, out rollL, out forward, out backward, out zoomIn, out zoomOut);
 
 				// Mode angle
 				_angleX += mouseX / 200f * _mouseSensitivity;
@@ -682,7 +682,6 @@ namespace MelmeNo.Director
 				var camPosition = new Vector3(xPosition, yPosition, zPosition);
 				var camLookAt = new Vector3(xTargetPosition, yTargetPosition, zTargetPosition);
 				var localUp = new Vector3(0, 1, 0);
-				var lookAtMatrix = Matrix.LookAtLH(camPosition, camLookAt, new Vector3(0, 1, 0));
 
 				var localDirection = new Vector3(0, 0, 1);
 
@@ -717,39 +716,39 @@ namespace MelmeNo.Director
 				if (left)
 				{
 					// Cross the directional vector with the up vector to place the camera to the left                        
-					var sbsDirection = direction;
+					var sideDirection = direction;
 					// (z, y, -x) is perpendicular to the direction in the XZ plane. It keeps the
 					// direction's Y component.
-					sbsDirection.X = direction.Z;
-					sbsDirection.Z = -direction.X;
+					sideDirection.X = direction.Z;
+					sideDirection.Z = -direction.X;
 
 					// Move camera
-					camPosition -= sbsDirection * 0.1f * _keyboardSensitivity;                        
+					camPosition -= sideDirection * 0.1f * _keyboardSensitivity;                        
 				}
 
 				if (right)
 				{
-					// Cross the directional vector with the up vector to place the camera to the left                        
-					var sbsDirection = direction;
-					sbsDirection.X = direction.Z;
-					sbsDirection.Z = -direction.X;
+					// Cross the directional vector with the up vector to place the camera to the right                        
+					var sideDirection = direction;
+					sideDirection.X = direction.Z;
+					sideDirection.Z = -direction.X;
 
 					// Move camera
-					camPosition += sbsDirection * 0.1f * _keyboardSensitivity;            
+					camPosition += sideDirection * 0.1f * _keyboardSensitivity;            
 				}
 
 				// UpDown camera            
-				if (slideRight)
+				if (up)
 					camPosition.Y += 0.1f * _keyboardSensitivity;
 
 				// Down
-				if (slideLeft)
+				if (down)
 					camPosition.Y -= 0.1f * _keyboardSensitivity;
 
 				if (!angleOnly)
 				{
 					// Move the camera if wanted
-					if (forward || backward || right || left || slideLeft || slideRight || cameraDown || cameraUp || rollRight || rollLeft)
+					if (forward || backward || right || left || down || up || zoomIn || zoomOut || rollL || rollR)
 					{
 						// ZX Plane
 						if (left || right)
@@ -781,17 +780,17 @@ namespace MelmeNo.Director
 				}
 
 				// Roll
-				if (rollLeft)
+				if (rollR)
 					_freeRoll -= 0.05f * _keyboardSensitivity;
 
-				if (rollRight)
+				if (rollL)
 					_freeRoll += 0.05f * _keyboardSensitivity;
 
 				// Zoom
-				if (cameraUp)
+				if (zoomOut)
 					_freeZoom += 0.005f * _keyboardSensitivity;
 
-				if (cameraDown)
+				if (zoomIn)
 					_freeZoom -= 0.005f * _keyboardSensitivity;
 
 				// Zoom and roll are written on every call, even with no input, so any other value
@@ -878,21 +877,17 @@ namespace MelmeNo.Director
 			_sf4Memory = new SF4Memory();
 
 			// Create a temporary device to find the Present pointer
-			var device9 = new Direct3D();
-			var b = 0;
-			var type = SlimDX.Direct3D9.DeviceType.Hardware;
-			var intPtr = IntPtr.Zero;
-			var createFlags = CreateFlags.HardwareVertexProcessing | CreateFlags.Multithreaded;
+			var direct3D = new Direct3D();
 			// This 1x1 device exists only so its function table can be read. The Present address
 			// found there is the one the game's own device calls, so hooking it affects the game.
-			var dev = new Device(device9, b, type, intPtr, createFlags, new PresentParameters[] { new PresentParameters()
+			var device = new Device(direct3D, 0, SlimDX.Direct3D9.DeviceType.Hardware, IntPtr.Zero, CreateFlags.HardwareVertexProcessing | CreateFlags.Multithreaded, new PresentParameters[] { new PresentParameters()
 			{
 				BackBufferWidth = 1,
 				BackBufferHeight = 1
 			}});
 
 			// Obtain the pointer to the virtual function table out of the direct3D device
-			var ptr = dev.ComPointer;
+			var ptr = device.ComPointer;
 			// The device's first pointer-sized field is its virtual function table. Reading it as
 			// Int32 assumes a 32-bit process.
 			ptr = (IntPtr)Marshal.ReadInt32(ptr);
@@ -902,11 +897,11 @@ namespace MelmeNo.Director
 			ptr = (IntPtr)Marshal.ReadInt32(ptr);
 
 			// The temporary device and Direct3D object are no longer needed
-			dev.Dispose();
-			device9.Dispose();
+			device.Dispose();
+			direct3D.Dispose();
 
 			// hook the present function			
-			this._endSceneHooker = LocalHook.Create(
+			this._presentHooker = LocalHook.Create(
 				ptr,
 				new DPresent(PresentHook),
 				this);
@@ -914,7 +909,7 @@ namespace MelmeNo.Director
 			// With EasyHook, an exclusive ACL of { 0 } turns the hook on for every thread except
 			// the current one. This thread can therefore still call Present without re-entering
 			// PresentHook.
-			_endSceneHooker.ThreadACL.SetExclusiveACL(new[] { 0 });
+			_presentHooker.ThreadACL.SetExclusiveACL(new[] { 0 });
 			
 			// Run must not return while the hook is live. _active is refreshed from Active by the
 			// hook on each presented frame, so the loop ends one frame after the controller clears
@@ -925,7 +920,7 @@ namespace MelmeNo.Director
 			{
 			}
 
-			_endSceneHooker.Dispose();
+			_presentHooker.Dispose();
 		}
 
 		/// <summary>
@@ -958,7 +953,7 @@ namespace MelmeNo.Director
 			if (!_opened)
 			{
 				_sf4Memory.InitializeMemory();
-				_directorInterface.WriteLine(string.Format("Street Fighter 4 Process hooked."));
+				_directorInterface.WriteLine("Street Fighter 4 Process hooked.");
 				_opened = true;
 			}
 
@@ -1021,7 +1016,7 @@ namespace MelmeNo.Director
 			if (!_opened)
 			{
 				_sf4Memory.InitializeMemory();
-				_directorInterface.WriteLine(string.Format("Street Fighter 4 Process hooked."));
+				_directorInterface.WriteLine("Street Fighter 4 Process hooked.");
 				_opened = true;
 			}
 

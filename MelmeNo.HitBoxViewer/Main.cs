@@ -26,7 +26,6 @@ using MelmeNo.HitBoxViewer.Utilities;
 using MelmeNo.Injector.Remotes;
 using SlimDX;
 using SlimDX.Direct3D9;
-using RemoteHooking = EasyHook.RemoteHooking;
 
 namespace MelmeNo.HitBoxViewer
 {
@@ -78,26 +77,26 @@ namespace MelmeNo.HitBoxViewer
 		{
 			var currentSpeed = _sf4Memory.GetSpeed();
 			var newSpeed = _sharedInterface.Speed;
-			int who;
+			int gameSpeed;
 
 			if (_animationSpeed != currentSpeed)
 			{
 				// The game's new value is scaled by the user factor: the game writing 65536 with a
 				// factor of 0.5 gives 32768.
-				who = (int)(currentSpeed * newSpeed);
-				_sharedInterface.WriteLine($"Speed change by the game to {currentSpeed}\nForcing it back to {who}");
-				_sf4Memory.SetSpeed(who);
-				_animationSpeed = who;
+				gameSpeed = (int)(currentSpeed * newSpeed);
+				_sharedInterface.WriteLine($"Speed change by the game to {currentSpeed}\nForcing it back to {gameSpeed}");
+				_sf4Memory.SetSpeed(gameSpeed);
+				_animationSpeed = gameSpeed;
 			}
 			if (Math.Abs(_speed - newSpeed) > Tolerance)
 			{
 				_speed = newSpeed;
 				// A user change overrides with 65536 × factor, so 1.0 gives 65536 and 0.75 gives
 				// 49152.
-				who = (int)(65536 * newSpeed);
-				_sharedInterface.WriteLine($"Speed change by user to {who}");
-				_sf4Memory.SetSpeed(who);
-				_animationSpeed = who;
+				gameSpeed = (int)(65536 * newSpeed);
+				_sharedInterface.WriteLine($"Speed change by user to {gameSpeed}");
+				_sf4Memory.SetSpeed(gameSpeed);
+				_animationSpeed = gameSpeed;
 			}
 		}
 
@@ -106,12 +105,12 @@ namespace MelmeNo.HitBoxViewer
 		/// so Parallel.ForEach only spreads the queuing; the wait for the work itself is the
 		/// WaitAll in PresentHook.
 		/// </summary>
-		private static readonly Action<BaseProcessorModel> processor = processor_t => ThreadPool.QueueUserWorkItem(processor_t.ThreadPoolCallback, 0);
+		private static readonly Action<BaseProcessorModel> processor = model => ThreadPool.QueueUserWorkItem(model.ThreadPoolCallback, 0);
 		/// <summary>
 		/// Orders boxes by ascending Priority; List.Sort is not stable, so boxes that share a
 		/// Priority may swap order between frames.
 		/// </summary>
-		private static readonly Comparison<BoxData> comparison = (one_t, two_t) => one_t.Priority.CompareTo(two_t.Priority);
+		private static readonly Comparison<BoxData> comparison = (one, two) => one.Priority.CompareTo(two.Priority);
 
 		/// <summary>
 		/// Maps the ten strings of one player's entry, in fixed positions 0 to 9, onto the fields;
@@ -320,7 +319,7 @@ namespace MelmeNo.HitBoxViewer
 			{
 				// This runs on the first call only, because _opened stays true afterwards.
 				_sf4Memory.InitializeMemory();
-				_sharedInterface.WriteLine($"Street Fighter 4 Process hooked.");
+				_sharedInterface.WriteLine("Street Fighter 4 Process hooked.");
 				_opened = true;
 				InitializeDevice(direct3DDevice);
 				Thread.Sleep(100);
@@ -340,8 +339,7 @@ namespace MelmeNo.HitBoxViewer
 			// The shared interface fills the array, and the code reads fixed indices 0 to 9, so it
 			// needs at least ten entries. Index 7 sets _active, which the Run loop also rewrites
 			// from the interface.
-			bool[] features = null;
-			_sharedInterface.GetEnabledFeatures(out features);
+			_sharedInterface.GetEnabledFeatures(out var features);
 			_hurtBoxes = features[0];
 			_strikeBoxes = features[1];
 			_projectileBoxes = features[2];
@@ -362,7 +360,7 @@ namespace MelmeNo.HitBoxViewer
 
 			var cameraInformation = _sf4Memory.GetCameraInfo();
 
-			var cameraPositon = new Vector3
+			var cameraPosition = new Vector3
 			{
 				X = cameraInformation.PositionX,
 				Y = cameraInformation.PositionY,
@@ -380,7 +378,7 @@ namespace MelmeNo.HitBoxViewer
 			// The view follows the game camera with Y up; the projection takes two GetTransform
 			// values as the view volume's width and height, with near 0.1 and far 100, so the
 			// boxes line up with the game's 3D scene.
-			_device.SetTransform(TransformState.View, Matrix.LookAtLH(cameraPositon, cameraTarget, new Vector3(0f, 1.0f, 0f)));
+			_device.SetTransform(TransformState.View, Matrix.LookAtLH(cameraPosition, cameraTarget, new Vector3(0f, 1.0f, 0f)));
 
 			var transformInFloat = _sf4Memory.GetTransform();
 			_device.SetTransform(TransformState.Projection, Matrix.PerspectiveLH(transformInFloat[0], transformInFloat[1], 0.1f, 100f));
@@ -459,9 +457,8 @@ namespace MelmeNo.HitBoxViewer
 				var listOfData = BaseProcessorModel.BoxDataList.ToList();
 				listOfData.Sort(comparison);
 
-				foreach (var boxData in listOfData)
+				foreach (var data in listOfData)
 				{
-					var data = boxData;
 					// Fill chooses DrawBox; otherwise DrawQuad gets the same four corners A to D.
 					if (data.Fill)
 						HitBoxViewerDrawingUtilities.DrawBox(data.BoxPoints.A, data.BoxPoints.B, data.BoxPoints.C, data.BoxPoints.D, data.Color, _device);
@@ -471,9 +468,8 @@ namespace MelmeNo.HitBoxViewer
 
 				// Triangles are drawn after all boxes, in the bag's enumeration order, since they
 				// are not sorted.
-				foreach (var triangleData in BaseProcessorModel.TriangleDataList)
+				foreach (var data in BaseProcessorModel.TriangleDataList)
 				{
-					var data = triangleData;
 					if (data.Fill)
 						HitBoxViewerDrawingUtilities.DrawFilledTriangle(data.TrianglePoints.A, data.TrianglePoints.B, data.TrianglePoints.C, data.Color, _device);
 					else
@@ -487,7 +483,7 @@ namespace MelmeNo.HitBoxViewer
 			// A null or empty source rectangle, or a null destination, leads to a plain Present;
 			// otherwise the game's rectangles and, when given, its window override are passed on.
 			// The region argument is never forwarded.
-			if (pSourceRect == (Rectangle*)0 || pDestRect == (Rectangle*)0 || *pSourceRect == Rectangle.Empty)
+			if (pSourceRect == null || pDestRect == null || *pSourceRect == Rectangle.Empty)
 				return _device.Present().Code;
 			// The game's RECTs hold left, top, right and bottom where a Rectangle holds X, Y, width
 			// and height.
@@ -537,16 +533,14 @@ namespace MelmeNo.HitBoxViewer
 			// Reads the vtable pointer, then the entry 68 bytes in, slot index 17, which holds
 			// Present; the 4-byte reads assume a 32-bit process.
 			ptr = (IntPtr)Marshal.ReadInt32(ptr);
-			ptr = (IntPtr)((int)(IntPtr)ptr + 68);
+			ptr += 68;
 			ptr = (IntPtr)Marshal.ReadInt32(ptr);
 			device.Dispose();
 			direct3D.Dispose();
-			_endSceneHooker = LocalHook.Create(ptr, new DPresent(PresentHook), this);
-			var threadAcl = _endSceneHooker.ThreadACL;
-			var numArray = new int[1];
+			_presentHooker = LocalHook.Create(ptr, new DPresent(PresentHook), this);
 			// An exclusive ACL of {0} names the current thread, so the hook runs on every thread
 			// except this one.
-			threadAcl.SetExclusiveACL(numArray);
+			_presentHooker.ThreadACL.SetExclusiveACL(new[] { 0 });
 			_sharedInterface.Active = true;
 			_active = _sharedInterface.Active;
 
@@ -558,7 +552,7 @@ namespace MelmeNo.HitBoxViewer
 				Thread.Sleep(500);
 			}
 
-			_endSceneHooker.Dispose();
+			_presentHooker.Dispose();
 		}
 
 
@@ -570,12 +564,12 @@ namespace MelmeNo.HitBoxViewer
 		{
 			_frameNumber = 0;
 			_sharedInterface = RemoteHooking.IpcConnectClient<HitBoxViewerInterface>(inChannelName);
-			_sharedInterface.WriteLine($"Hit box library successfully injected.");
+			_sharedInterface.WriteLine("Hit box library successfully injected.");
 		}
 
 		private SF4Memory _sf4Memory;
 
-		private EasyHook.LocalHook _endSceneHooker;
+		private EasyHook.LocalHook _presentHooker;
 		private SlimDX.Direct3D9.Sprite _sprite;
 		private SlimDX.Direct3D9.Font _font;
 		private BaseTexture _melmeNoTexture;

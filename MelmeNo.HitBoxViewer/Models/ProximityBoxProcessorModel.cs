@@ -4,6 +4,7 @@
  * it is done.
  */
 using System.Threading;
+using MelmeNo.HitBoxViewer.Utilities;
 
 namespace MelmeNo.HitBoxViewer.Models
 {
@@ -15,7 +16,7 @@ namespace MelmeNo.HitBoxViewer.Models
 		{
 			// Each box gets the next Priority in its player's block, counting up from 2000 for
 			// player 1 and from 2500 for player 2.
-			uint boxIndex = (uint)(_player == 1 ? 2000 : 2500);
+			uint boxIndex = (uint)(_player == 1 ? PriorityEnumerators.PriorityEnumerator.P1ProximityBoxes : PriorityEnumerators.PriorityEnumerator.P2ProximityBoxes);
 			var data = SF4Memory.GetActiveBoxData(SF4Memory.GetActiveProximityBoxAddresses(_player));
 			foreach (var pieceOfData in data)
 			{
@@ -23,7 +24,7 @@ namespace MelmeNo.HitBoxViewer.Models
 				{
 					Color = ProximityBoxColor,
 					Fill = true,
-					BoxPoints = Utilities.HitBoxViewerDrawingUtilities.GetBoxFromArrayOnHit(pieceOfData, 0u),
+					BoxPoints = HitBoxViewerDrawingUtilities.GetBoxFromArrayOnHit(pieceOfData, 0u),
 					Priority = boxIndex,
 				};
 				BoxDataList.Add(boxData);

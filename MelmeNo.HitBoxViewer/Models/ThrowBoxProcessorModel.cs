@@ -3,6 +3,7 @@
  * the shared box list that Main sorts by Priority and draws once every processor model is done.
  */
 using System.Threading;
+using MelmeNo.HitBoxViewer.Utilities;
 
 namespace MelmeNo.HitBoxViewer.Models
 {
@@ -14,7 +15,7 @@ namespace MelmeNo.HitBoxViewer.Models
 		{
 			// Priorities start at 4000 for player 1 and 4500 for player 2, above the proximity
 			// range, so throw boxes are drawn after proximity boxes and land on top.
-			uint boxIndex = (uint)(_player == 1 ? 4000 : 4500);
+			uint boxIndex = (uint)(_player == 1 ? PriorityEnumerators.PriorityEnumerator.P1ThrowBoxes : PriorityEnumerators.PriorityEnumerator.P2ThrowBoxes);
 			var data = SF4Memory.GetActiveBoxData(SF4Memory.GetActiveGrabBoxAddresses(_player));
 			foreach (var pieceOfData in data)
 			{
@@ -22,7 +23,7 @@ namespace MelmeNo.HitBoxViewer.Models
 				{
 					Color = ThrowHitBoxColor,
 					Fill = true,
-					BoxPoints = Utilities.HitBoxViewerDrawingUtilities.GetBoxFromArrayOnHit(pieceOfData, 0u),
+					BoxPoints = HitBoxViewerDrawingUtilities.GetBoxFromArrayOnHit(pieceOfData, 0u),
 					Priority = boxIndex,
 				};
 				BoxDataList.Add(boxData);

@@ -124,7 +124,7 @@ namespace MelmeNo.HitBoxViewer.Utilities
         /// </summary>
         internal static BoxPoints GetBoxFromArray(byte[] array, uint startindex)
         {
-            var point = new BoxPoints
+            return new BoxPoints
             {
                 A = new Vector3(
                     BitConverter.ToSingle(array, (int)startindex),
@@ -147,7 +147,6 @@ namespace MelmeNo.HitBoxViewer.Utilities
                     BitConverter.ToSingle(array, (int)startindex + 56)
                 )
             };
-            return point;
         }
     }
 }

@@ -54,7 +54,6 @@ namespace MelmeNo.Remote
             ProximityBoxes = info.GetBoolean("ProximityBoxes");
             PushBoxes = info.GetBoolean("PushBoxes");
             ThrowBoxes = info.GetBoolean("ThrowBoxes");
-            ProximityBoxes = info.GetBoolean("ProximityBoxes");
             ChargeIndicators = info.GetBoolean("ChargeIndicators");
             PositionBoxes = info.GetBoolean("PositionBoxes");
             DebugData = info.GetBoolean("DebugData");

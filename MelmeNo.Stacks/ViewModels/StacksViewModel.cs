@@ -35,19 +35,19 @@ namespace MelmeNo.Stacks.ViewModels
         /// </summary>
         private void ReadStacks()
         {
-            var ftKey = Registry.CurrentUser.CreateSubKey(MelmeNoRegistryLocation);
-            if (ftKey != null)
+            var registryKey = Registry.CurrentUser.CreateSubKey(MelmeNoRegistryLocation);
+            if (registryKey != null)
             {
-                var stacks = (string[]) ftKey.GetValue("Stacks");
+                var stacks = (string[]) registryKey.GetValue("Stacks");
                 if (stacks == null)
                 {
                     stacks = new string[]{};
-                    ftKey.SetValue("Stacks", stacks, RegistryValueKind.MultiString);
+                    registryKey.SetValue("Stacks", stacks, RegistryValueKind.MultiString);
                 }
                 if (!stacks.Any())
                 {
                     stacks = new []{"http://stackhost.example/stackconfig.xml"};
-                    ftKey.SetValue("Stacks", stacks, RegistryValueKind.MultiString);
+                    registryKey.SetValue("Stacks", stacks, RegistryValueKind.MultiString);
                 }
 
                 foreach (string stack in stacks)
@@ -55,19 +55,19 @@ namespace MelmeNo.Stacks.ViewModels
                     Items.Add(new StackViewModel(_events, new Uri(stack)));
                 }
 
-                ftKey.Close();   
+                registryKey.Close();   
             }
         }
 
         private void WriteStacks()
         {
-            var ftKey = Registry.CurrentUser.CreateSubKey(MelmeNoRegistryLocation);
-            if (ftKey != null)
+            var registryKey = Registry.CurrentUser.CreateSubKey(MelmeNoRegistryLocation);
+            if (registryKey != null)
             {
                 // Overwrites the value with every item's absolute URI, so the order and any
                 // duplicates in Items are stored as they stand.
-                ftKey.SetValue("Stacks", Items.Select(stack => stack.Location.AbsoluteUri).ToArray(), RegistryValueKind.MultiString);
-                ftKey.Close();      
+                registryKey.SetValue("Stacks", Items.Select(stack => stack.Location.AbsoluteUri).ToArray(), RegistryValueKind.MultiString);
+                registryKey.Close();      
             }
         }
 

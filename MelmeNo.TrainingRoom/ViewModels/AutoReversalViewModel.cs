@@ -187,8 +187,7 @@ namespace MelmeNo.TrainingRoom.ViewModels
         /// </summary>
         private Thread RunAutoReversal()
         {
-            var thread = new Thread(DoReversalLoop) { IsBackground = true };
-            return thread;
+            return new Thread(DoReversalLoop) { IsBackground = true };
         }
 
         /// <summary>
@@ -200,11 +199,11 @@ namespace MelmeNo.TrainingRoom.ViewModels
             while (TimeLineViewModel.Enabled)
             {
                 Interrupt = _sf4Memory.GetInterruptFrame((Int32)PlayerNumber);
-                var playerTwoAnimation = (Int32)_sf4Memory.GetAnimationScript((Int32)PlayerNumber);
+                var playerAnimation = (Int32)_sf4Memory.GetAnimationScript((Int32)PlayerNumber);
                 
                 // Short-circuit evaluation means a block match skips the damage check, so only one
                 // trigger message is logged per pass. An empty timeline has nothing to play.
-                if (TimeLineViewModel.TimeLineItems.Any() && (TriggerOnBlock(playerTwoAnimation) || TriggerOnDamage(playerTwoAnimation)))
+                if (TimeLineViewModel.TimeLineItems.Any() && (TriggerOnBlock(playerAnimation) || TriggerOnDamage(playerAnimation)))
                 {
                     Console.WriteLine("Waiting for interrupt");
                     // Waits until Lenience < Interrupt < total WaitFrames + Lenience; for example,
@@ -258,7 +257,7 @@ namespace MelmeNo.TrainingRoom.ViewModels
                                 }
                             }
 
-                            Console.WriteLine("Inputs {0}", (object)inputs);
+                            Console.WriteLine("Inputs {0}", inputs);
                         }
                         Console.WriteLine("Frame Countdown {0}", frameCountdown);
                         frameCountdown--;
@@ -285,11 +284,11 @@ namespace MelmeNo.TrainingRoom.ViewModels
             }
         }
 
-        private Boolean TriggerOnBlock(Int32 playerTwoAnimation)
+        private Boolean TriggerOnBlock(Int32 playerAnimation)
         {
             // Both the switch and the script must match; with ReversalOnBlock off this is false
             // for any script.
-            var result = ReversalOnBlock && BlockScripts.Contains(playerTwoAnimation);
+            var result = ReversalOnBlock && BlockScripts.Contains(playerAnimation);
             if (result)
             {
                 Console.WriteLine("Block trigger");
@@ -297,10 +296,10 @@ namespace MelmeNo.TrainingRoom.ViewModels
             return result;
         }
 
-        private Boolean TriggerOnDamage(Int32 playerTwoAnimation)
+        private Boolean TriggerOnDamage(Int32 playerAnimation)
         {
             // Same rule as TriggerOnBlock, using ReversalOnDamage and DamageScripts.
-            var result = ReversalOnDamage && DamageScripts.Contains(playerTwoAnimation);
+            var result = ReversalOnDamage && DamageScripts.Contains(playerAnimation);
             if (result)
             {
                 Console.WriteLine("Damage trigger");

@@ -134,9 +134,8 @@ namespace MelmeNo.TrainingRoom.ViewModels {
         public UInt64 StartFrame {
             get {
                 var index = ((TimeLineViewModel)Parent).TimeLineItems.IndexOf(this);
-                var preceedingItems = ((TimeLineViewModel)Parent).TimeLineItems.Take(index);
-                var retval = (UInt64)preceedingItems.Sum(item => item.WaitFrames);
-                return retval;
+                var precedingItems = ((TimeLineViewModel)Parent).TimeLineItems.Take(index);
+                return (UInt64)precedingItems.Sum(item => item.WaitFrames);
             }
         }
 

@@ -107,9 +107,9 @@ namespace MelmeNo.Common.Utilities
         {
             // Player 1 reads BaseAddress + 0x6A03B8, while every other player number reads
             // BaseAddress + 0x6A0670.
-            uint i = ReadUInt(BaseAddress + (player == 1 ? 0x6A03B8 : 0x6A0670));
+            uint characterId = ReadUInt(BaseAddress + (player == 1 ? 0x6A03B8 : 0x6A0670));
 
-            switch (i)
+            switch (characterId)
             {
                 case 0:
                     return "Ryu";
@@ -304,9 +304,9 @@ namespace MelmeNo.Common.Utilities
 
         public int GetStun(int player)
         {
-            var i = Convert.ToInt32(ReadUInt(BaseAddress + StatsAddress, new int[] { player == 1 ? 0x8 : 0xC, 0x6c64 }));
+            var stun = Convert.ToInt32(ReadUInt(BaseAddress + StatsAddress, new int[] { player == 1 ? 0x8 : 0xC, 0x6c64 }));
             // A raw 32768000 (500 × 65536) gives 500.
-            return i / 65536;
+            return stun / 65536;
         }
 
         public int GetSuperMeter(int player)
@@ -833,8 +833,8 @@ namespace MelmeNo.Common.Utilities
             {
                 // The seen-address list also stops cycles, since a record linking back to an
                 // earlier address adds nothing.
-                var newBox = CheckForAdditionalBoxes(originalBoxes[i]);
-                foreach (var address in newBox)
+                var linkedAddresses = CheckForAdditionalBoxes(originalBoxes[i]);
+                foreach (var address in linkedAddresses)
                 {
                     if (address != 0 && !inputAddresses.Contains(address))
                     {
